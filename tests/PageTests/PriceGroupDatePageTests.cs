@@ -71,14 +71,15 @@ public class PriceGroupDatePageTests
     }
 
     [Fact]
-    public void Add_WithNoUndatedPricesCopiesTheGroupsPricesUnderTheNewId()
+    public void Add_WithNoUndatedPricesCopiesTheGroupsLatestPricesUnderTheNewId()
     {
         Sql("INSERT INTO productpricegroup VALUES (1,0),(2,0);"
-            + "INSERT INTO productpricegroupdate VALUES (1,1,'2026-01-01','2026-12-31',0),(1,2,'2026-01-01','2026-12-31',0);"
-            + Prices + "(5,1,1,100,50),(6,1,2,101,NULL)");
+            + "INSERT INTO productpricegroupdate VALUES (1,1,'2026-01-01','2026-06-30',0),(1,2,'2026-01-01','2026-06-30',0),"
+            + "(2,1,'2026-07-01','2026-12-31',0),(2,2,'2026-07-01','2026-12-31',0);"
+            + Prices + "(5,1,1,100,50),(6,1,2,101,NULL),(7,2,1,100,55),(8,2,2,101,NULL)");
         Assert.Contains("alert('Add data success.')", Press("btnAdd", "", "01/01/2027", "31/01/2027"));
-        Assert.Equal("5|1|1|100|50.0000|0;6|1|2|101||0;7|2|1|100|50.0000|1;8|2|2|101||1",
-            Sql("SELECT ProductPriceID,PriceGroupDateID,PriceGroupID,ProductID,ProductPrice,MainPrice FROM productpricegroupdata ORDER BY 1"));
+        Assert.Equal("9|3|1|100|55.0000|1;10|3|2|101||1",
+            Sql("SELECT ProductPriceID,PriceGroupDateID,PriceGroupID,ProductID,ProductPrice,MainPrice FROM productpricegroupdata WHERE ProductPriceID>8 ORDER BY 1"));
     }
 
     [Fact]

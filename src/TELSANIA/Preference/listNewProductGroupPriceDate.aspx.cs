@@ -196,7 +196,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
             rsData = db.List(sql, conn);
             if (rsData.Rows.Count == 0)
             {
-                sql = "SELECT * FROM productpricegroupdata WHERE PriceGroupID IN(" + priceGroupId + ")";
+                sql = "SELECT * FROM productpricegroupdata p WHERE PriceGroupID IN(" + priceGroupId + ") AND PriceGroupDateID = (SELECT MAX(PriceGroupDateID) FROM productpricegroupdata WHERE PriceGroupID = p.PriceGroupID)";
                 rsData = db.List(sql, conn);
 
                 sql = "SELECT MAX(ProductPriceID) AS MaxProductPriceID FROM productpricegroupdata";
