@@ -15,7 +15,7 @@ public class PriceGroupDatePageTests
 
     // Each test starts from empty tables, with the feature open.
     public PriceGroupDatePageTests() =>
-        Sql("DELETE FROM productpricegroup; DELETE FROM productpricegroupdate; DELETE FROM productpricegroupdata;"
+        Sql("DROP TRIGGER IF EXISTS refuse_prices; DELETE FROM productpricegroup; DELETE FROM productpricegroupdate; DELETE FROM productpricegroupdata;"
             + "DELETE FROM ProgramPropertyValue; INSERT INTO ProgramPropertyValue VALUES (2,14,1,'1')");
 
     static string ConnectionString([CallerFilePath] string here = "") =>
@@ -71,7 +71,7 @@ public class PriceGroupDatePageTests
     }
 
     [Fact]
-    public void Add_WithNoUndatedPricesCopiesTheGroupsLatestPricesUnderTheNewId()
+    public void Add_WithNoUndatedPricesCopiesTheGroupsLatestPricesUnderTheNewIdOrShowsTheCopysError()
     {
         Sql("INSERT INTO productpricegroup VALUES (1,0),(2,0);"
             + "INSERT INTO productpricegroupdate VALUES (1,1,'2026-01-01','2026-06-30',0),(1,2,'2026-01-01','2026-06-30',0),"
@@ -80,6 +80,11 @@ public class PriceGroupDatePageTests
         Assert.Contains("alert('Add data success.')", Press("btnAdd", "", "01/01/2027", "31/01/2027"));
         Assert.Equal("9|3|1|100|55.0000|1;10|3|2|101||1",
             Sql("SELECT ProductPriceID,PriceGroupDateID,PriceGroupID,ProductID,ProductPrice,MainPrice FROM productpricegroupdata WHERE ProductPriceID>8 ORDER BY 1"));
+
+        Sql("CREATE TRIGGER refuse_prices BEFORE INSERT ON productpricegroupdata FOR EACH ROW SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT='refused'");
+        string page = Press("btnAdd", "", "01/02/2027", "28/02/2027");
+        Assert.Contains("<span id=\"lbError\">refused", page);
+        Assert.DoesNotContain("Add data success.", page);
     }
 
     [Fact]

@@ -245,6 +245,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
         }
         catch (Exception ex){
             lbError.Text = ex.Message + " : " + ex.StackTrace;
+            throw;
         }
     }
     #endregion
