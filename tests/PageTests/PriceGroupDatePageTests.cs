@@ -78,8 +78,8 @@ public class PriceGroupDatePageTests
             + "(2,1,'2026-07-01','2026-12-31',0),(2,2,'2026-07-01','2026-12-31',0);"
             + Prices + "(5,1,1,100,50),(6,1,2,101,NULL),(7,2,1,100,55),(8,2,2,101,NULL)");
         Assert.Contains("alert('Add data success.')", Press("btnAdd", "", "01/01/2027", "31/01/2027"));
-        Assert.Equal("9|3|1|100|55.0000|1;10|3|2|101||1",
-            Sql("SELECT ProductPriceID,PriceGroupDateID,PriceGroupID,ProductID,ProductPrice,MainPrice FROM productpricegroupdata WHERE ProductPriceID>8 ORDER BY 1"));
+        Assert.Equal("5|1|1|100|50.0000|0;6|1|2|101||0;7|2|1|100|55.0000|0;8|2|2|101||0;9|3|1|100|55.0000|1;10|3|2|101||1",
+            Sql("SELECT ProductPriceID,PriceGroupDateID,PriceGroupID,ProductID,ProductPrice,MainPrice FROM productpricegroupdata ORDER BY 1"));
 
         Sql("CREATE TRIGGER refuse_prices BEFORE INSERT ON productpricegroupdata FOR EACH ROW SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT='refused'");
         string page = Press("btnAdd", "", "01/02/2027", "28/02/2027");
