@@ -349,7 +349,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
 
     #endregion
 
-    #region [Cretate Table]
+    #region [Create Table]
     protected string createProductPriceGroupDateTable(DataTable rs, int lang){
         string tableStr = "";
         string noData = "No data.";
