@@ -44,7 +44,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
                     chkPermission.Visible = true;
 
                     if (Request.QueryString.Get("del") != null){
-                        id = Request.QueryString.Get("del").ToString();
+                        id = Request.QueryString.Get("del");
                         deleteProductPriceGroupDateData(id);
                     }
 
@@ -54,7 +54,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
                             btnEdit.Visible = true;
                             btnCancel.Visible = true;
 
-                            id = Request.QueryString.Get("edit").ToString();
+                            id = Request.QueryString.Get("edit");
                             rs = getProductPriceGroupDateData(id);
                             setProductPriceGroupDate(rs);
                         }
@@ -322,7 +322,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
         try
         {
             if (Request.QueryString.Get("edit") != null){
-                id = Request.QueryString.Get("edit").ToString();
+                id = Request.QueryString.Get("edit");
 
                 if (isIdList(id)){
                     sql = "UPDATE productpricegroupdate SET FromDate='" + Convert.ToDateTime(startDate).ToString("yyyy-MM-dd") + "',";
