@@ -166,7 +166,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
         ScriptManager.RegisterStartupScript(this, GetType(), "reference_script", alertStr, true);
     }
 
-    protected void updateProductPriceGroupData(string priceGroupDateId, string priceGroupId){
+    protected void updateProductPriceGroupData(string priceGroupDateId, string priceGroupIds){
         string sql = "";
         int newProductPriceId = 0;
         int i = 0;
@@ -177,7 +177,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
 
         try
         {
-            sql = "SELECT DISTINCT PriceGroupDateID,PriceGroupID FROM productpricegroupdata WHERE PriceGroupID IN(" + priceGroupId + ") AND PriceGroupDateID = 0";
+            sql = "SELECT DISTINCT PriceGroupDateID,PriceGroupID FROM productpricegroupdata WHERE PriceGroupID IN(" + priceGroupIds + ") AND PriceGroupDateID = 0";
             rsData = db.List(sql, conn);
             if (rsData.Rows.Count > 0)
             {
@@ -196,7 +196,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
             rsData = db.List(sql, conn);
             if (rsData.Rows.Count == 0)
             {
-                sql = "SELECT * FROM productpricegroupdata p WHERE PriceGroupID IN(" + priceGroupId + ") AND PriceGroupDateID = (SELECT MAX(PriceGroupDateID) FROM productpricegroupdata WHERE PriceGroupID = p.PriceGroupID)";
+                sql = "SELECT * FROM productpricegroupdata p WHERE PriceGroupID IN(" + priceGroupIds + ") AND PriceGroupDateID = (SELECT MAX(PriceGroupDateID) FROM productpricegroupdata WHERE PriceGroupID = p.PriceGroupID)";
                 rsData = db.List(sql, conn);
 
                 sql = "SELECT MAX(ProductPriceID) AS MaxProductPriceID FROM productpricegroupdata";
@@ -257,7 +257,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
         string endDate = txtEndDate.Text;
         string sql = "";
         string alertStr = "";
-        string priceGroupid = "";
+        string priceGroupIds = "";
         int priceGroupDateId = 0;
         StringBuilder strSql = new StringBuilder();
 
@@ -277,7 +277,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
                     priceGroupDateId = Convert.ToInt32(rs.Rows[0]["NewPriceGroupDateID"]);
 
                     strSql = new StringBuilder();
-                    priceGroupid = "";
+                    priceGroupIds = "";
                     for (int i = 0; i < rsPriceGroup.Rows.Count; i++){
                         strSql.Append("\r\n INSERT INTO productpricegroupdate(PriceGroupDateID,PriceGroupID,FromDate,ToDate,Deleted)");
                         strSql.Append("\r\n VALUES(" 
@@ -288,14 +288,14 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
                                      );
 
                         if (i != 0){
-                            priceGroupid = priceGroupid + ",";
+                            priceGroupIds = priceGroupIds + ",";
                         }
-                        priceGroupid = priceGroupid + rsPriceGroup.Rows[i]["PriceGroupID"].ToString();
+                        priceGroupIds = priceGroupIds + rsPriceGroup.Rows[i]["PriceGroupID"].ToString();
                     }
                     db.sqlExecute(strSql.ToString(), conn);
 
                     // Update productpricegroupdata table
-                    updateProductPriceGroupData(priceGroupDateId.ToString(), priceGroupid);
+                    updateProductPriceGroupData(priceGroupDateId.ToString(), priceGroupIds);
 
                     alertStr = "alert('Add data success.');location.replace('listNewProductGroupPriceDate.aspx');";
                 }
