@@ -360,7 +360,7 @@ public partial class Preferences_listNewProductGroupPriceDate : System.Web.UI.Pa
             }
 
             tableStr += "<table>";
-            tableStr += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: #507093;font-weight: bold; height: 40px;'>";
+            tableStr += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: " + columnHeaderColor + ";font-weight: bold; height: 40px;'>";
             tableStr += "<th align='center' style='min-width: 60px;'>#</th>";
             tableStr += "<th align='center' style='min-width: 150px;'>Start Date</th>";
             tableStr += "<th align='center' style='min-width: 150px;'>End Date</th>";
